@@ -1,0 +1,441 @@
+using ECRT1000;
+using Newtonsoft.Json;
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Net;
+using System.Text;
+using System.Windows.Forms;
+namespace Calneria.Local
+{
+    public class Api
+    {
+        public static string apiUrl = "https://api.kiosk-backend.example/";
+
+        public static MyConfig config = null;
+        public static string username = null;
+        public static string password = null;
+        public static string token = null;
+
+
+        public class ApiTokenResponse
+        {
+            public string access_token;
+            public string token_type;
+            public string error;
+            public string error_description;
+            public long expires_in;
+        }
+        public static bool GetAccessToken()
+        {
+            return token != null && token != "";
+        }
+        public static string SetKey(string key)
+        {
+            try
+            {
+                string currentDirectory = Directory.GetCurrentDirectory();
+                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
+                string text2 = "";
+                if (CurrentDirectory.Length != 0)
+                {
+                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    {
+                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                    }
+                }
+                string path = text2 + "\\key.txt";
+                using (FileStream fs = File.Create(path))
+                {
+                    Byte[] title = new UTF8Encoding(true).GetBytes(key);
+                    fs.Write(title, 0, title.Length);
+                }
+                return MyResult.success(true, "", key);
+            }
+            catch (Exception ex)
+            {
+                return MyResult.error(false, ex.Message);
+            }
+        }
+        public static string GetKey()
+        {
+            try
+            {
+                string currentDirectory = Directory.GetCurrentDirectory();
+                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
+                string text2 = "";
+
+                if (CurrentDirectory.Length != 0)
+                {
+                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    {
+                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                    }
+                }
+                string fileName = text2 + "\\key.txt";
+                string key = "";
+                if (!File.Exists(fileName))
+                {
+                    SetKey(key);
+                }
+                using (StreamReader sr = File.OpenText(fileName))
+                {
+                    string s = "";
+                    while ((s = sr.ReadLine()) != null)
+                    {
+                        key = s;
+                    }
+                }
+                return MyResult.success(true, "", key);
+            }
+            catch (Exception ex)
+            {
+                return MyResult.error(false, ex.Message);
+            }
+        }
+
+        public static void UpdateService()
+        {
+            try
+            {
+                string batName = "updateLocal.bat";
+                if (!File.Exists(batName)) CreateBatches();
+
+                Process process = new System.Diagnostics.Process();
+                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+
+                string workingDirectory = Directory.GetCurrentDirectory();
+
+                startInfo.FileName = "cmd.exe";
+                startInfo.RedirectStandardInput = true;
+                startInfo.RedirectStandardOutput = true;
+                startInfo.CreateNoWindow = true;
+                startInfo.UseShellExecute = false;
+                startInfo.WorkingDirectory = workingDirectory;
+
+                process.StartInfo = startInfo;
+                process.Start();
+
+                using (System.IO.StreamWriter streamWriter = process.StandardInput)
+                {
+                    if (streamWriter.BaseStream.CanWrite)
+                    {
+                        streamWriter.WriteLine("cd " + workingDirectory);
+                        streamWriter.WriteLine("cd .. \nstart updateLocal.bat");
+                    }
+                }
+
+                process.StandardInput.Close();
+                process.Close();
+            }catch(Exception ex)
+            {
+                string exMess = ex.Message.ToString();
+            }
+        }
+
+        public static void UpdateApp()
+        {
+            try
+            {
+                string batName = "updateApp.bat";
+                if (!File.Exists(batName)) CreateBatches();
+
+                Process process = new System.Diagnostics.Process();
+                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+
+                string workingDirectory = Directory.GetCurrentDirectory();
+
+                startInfo.FileName = "cmd.exe";
+                startInfo.RedirectStandardInput = true;
+                startInfo.RedirectStandardOutput = true;
+                startInfo.CreateNoWindow = true;
+                startInfo.UseShellExecute = false;
+                startInfo.WorkingDirectory = workingDirectory;
+
+                process.StartInfo = startInfo;
+                process.Start();
+
+                using (System.IO.StreamWriter streamWriter = process.StandardInput)
+                {
+                    if (streamWriter.BaseStream.CanWrite)
+                    {
+                        streamWriter.WriteLine("cd " + workingDirectory);
+                        streamWriter.WriteLine("cd .. \nstart updateApp.bat");
+                    }
+                }
+
+                process.StandardInput.Close();
+                process.Close();
+            }
+            catch (Exception ex)
+            {
+                string exMess = ex.Message.ToString();
+            }
+        }
+
+        public static void CreateBatches()
+        {
+            try
+            {
+                string currentDirectory = Directory.GetCurrentDirectory();
+                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
+                string text2 = "";
+
+                if (CurrentDirectory.Length != 0)
+                {
+                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    {
+                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                    }
+                }
+                string path = text2 + "\\updateLocal.bat";
+
+                if (!File.Exists(path))
+                {
+                    string taskName = "Calneria.Local.exe";
+                    string PowershellCommand = "Expand-Archive " + text2 + "\\updateLocal.zip " + text2 + "\\local";
+
+                    using (StreamWriter outputFile = new StreamWriter(path))
+                    {
+                        outputFile.WriteLine("taskkill /F /IM " + taskName);
+                        outputFile.WriteLine("taskkill /F /IM " + taskName);
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("rmdir /S /Q local");
+                        outputFile.WriteLine("curl.exe --output updateLocal.zip --url https://api.kiosk-backend.example/update/updateLocal.zip");
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + PowershellCommand);
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("del /f updateLocal.zip");
+                        outputFile.WriteLine("cd local");
+                        outputFile.WriteLine("start " + taskName);
+                        outputFile.WriteLine("\n");
+                        outputFile.WriteLine("taskkill /F /IM cmd.exe");
+                    }
+                }
+
+                FileInfo fileInfo = new FileInfo(text2 + "\\updateLocal.bat");
+                fileInfo.Attributes &= ~FileAttributes.ReadOnly;
+
+
+
+
+                path = text2 + "\\updateApp.bat";
+                if (!File.Exists(path))
+                {
+                    string taskName = "brirodex.exe";
+                    string PowershellCommand = "Expand-Archive " + text2 + "\\updateApp.zip " + text2 + "\\app";
+
+                    using (StreamWriter outputFile = new StreamWriter(path))
+                    {
+                        outputFile.WriteLine("taskkill /F /IM " + taskName);
+                        outputFile.WriteLine("taskkill /F /IM " + taskName);
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("rmdir /S /Q app");
+                        outputFile.WriteLine("curl.exe --output updateApp.zip --url https://api.kiosk-backend.example/update/updateApp.zip");
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + PowershellCommand);
+                        outputFile.WriteLine("\n");
+
+                        outputFile.WriteLine("del /f updateApp.zip");
+                        outputFile.WriteLine("cd app");
+                        outputFile.WriteLine("start " + taskName);
+                        outputFile.WriteLine("\n");
+                        outputFile.WriteLine("taskkill /F /IM cmd.exe");
+                    }
+                }
+
+                fileInfo = new FileInfo(text2 + "\\updateApp.bat");
+                fileInfo.Attributes &= ~FileAttributes.ReadOnly;
+            }
+            catch (Exception ex)
+            {
+                string exMess = ex.Message.ToString();
+            }
+        }
+        public static string GetVersion()
+        {
+            return MyResult.success(true, "", Calneria.Local.Utils.version);
+        }
+        public static MyResult GetConfig(string id)
+        {
+            var client = new RestSharp.RestClient(apiUrl + "kiosk/get");
+            client.Timeout = -1;
+            var request = new RestSharp.RestRequest(RestSharp.Method.GET);
+            request.AddParameter("id", id);
+
+            RestSharp.IRestResponse response = client.Execute(request);
+            MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+            return result;
+        }
+        public static MyResult MemberSalePay(string membersaleId, double price, int paymentType,bool isRecurse = true)
+        {
+            try
+            {
+                SalePayBody bodyResp = new SalePayBody();
+                bodyResp.memberSaleId = membersaleId;
+                bodyResp.paymentType = paymentType;
+                bodyResp.price = price;
+
+                var client = new RestSharp.RestClient(apiUrl + "member/sale/pay");
+                client.Timeout = -1;
+                var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+                request.AddHeader("Authorization", string.Format("Bearer {0}", token));
+                request.AddParameter("application/json", JsonConvert.SerializeObject(bodyResp), RestSharp.ParameterType.RequestBody);
+
+
+                RestSharp.IRestResponse response = client.Execute(request);
+                MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+
+                if (!result.status && response.StatusCode == HttpStatusCode.Unauthorized && isRecurse)
+                {
+                    setToken();
+                    result = MemberSalePay(membersaleId, price, paymentType, false);
+                }
+                return result;
+            }
+            catch (Exception ex)
+            {
+                return new MyResult(false, ex.Message, null);
+            }
+        }
+
+        public static MyResult GetMemberSale(string membersaleId)
+        {
+            try
+            {
+                SalePayBody bodyResp = new SalePayBody();
+                bodyResp.memberSaleId = membersaleId;
+                var client = new RestSharp.RestClient(apiUrl + "member/sale/get");
+                client.Timeout = -1;
+                var request = new RestSharp.RestRequest(RestSharp.Method.GET);
+                request.AddHeader("Authorization", string.Format("Bearer {0}", token));
+                request.AddParameter("id", membersaleId);
+
+                RestSharp.IRestResponse response = client.Execute(request);
+                MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+                return result;
+            }
+            catch (Exception ex)
+            {
+                return new MyResult(false, ex.Message, null);
+            }
+        }
+
+        public static void TdbPurchaseCreate(IPPOSPurchase purchase,string memberToken, bool isRecurse = true)
+        {
+            try
+            {
+                if(isRecurse && purchase.amount != "" && purchase.amount != null)
+                {
+                    double tasrangui = double.Parse(purchase.amount);
+                    tasrangui = tasrangui / 100;
+                    purchase.amount = tasrangui.ToString();
+                }
+                var client = new RestSharp.RestClient(apiUrl + "tdb/purchase");
+                client.Timeout = -1;
+                var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+                request.AddHeader("Authorization", string.Format("Bearer {0}", memberToken));
+                request.AddParameter("application/json", JsonConvert.SerializeObject(purchase), RestSharp.ParameterType.RequestBody);
+
+                RestSharp.IRestResponse response = client.Execute(request);
+                MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+
+                if (!result.status && response.StatusCode == HttpStatusCode.Unauthorized && isRecurse)
+                {
+                    setToken();
+                    TdbPurchaseCreate(purchase, token,false);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+        public static void setToken()
+        {
+            var client = new RestSharp.RestClient(string.Format("{0}{1}", apiUrl, "token"));
+            client.Timeout = -1;
+            var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+            request.AddHeader("Content-Type", "application/x-www-form-urlencoded");
+            request.AddHeader("lang", "mn");
+            request.AddParameter("grant_type", "password");
+            request.AddParameter("password", password);
+            request.AddParameter("username", username);
+
+            RestSharp.IRestResponse<ApiTokenResponse> response = client.Execute<ApiTokenResponse>(request);
+
+            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            {
+                ApiTokenResponse temp = JsonConvert.DeserializeObject<ApiTokenResponse>(response.Content);
+                if (temp.error == null)
+                {
+                    token = temp.access_token;
+                }
+                else
+                {
+                    throw new Exception(temp.error_description);
+                }
+            }
+            else
+            {
+                throw new Exception(((int)response.StatusCode).ToString() + ": " + response.StatusDescription);
+            }
+        }
+        public static void IPPOSPurchaseCreate(IPPOSPurchase purchase, bool isRecurse = true)
+        {
+            try
+            {
+                var client = new RestSharp.RestClient(apiUrl + "ippos/purchase");
+                client.Timeout = -1;
+                var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+                request.AddHeader("Authorization", string.Format("Bearer {0}", token));
+                request.AddParameter("application/json", JsonConvert.SerializeObject(purchase), RestSharp.ParameterType.RequestBody);
+
+                RestSharp.IRestResponse response = client.Execute(request);
+                MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+
+                if (!result.status && response.StatusCode == HttpStatusCode.Unauthorized && isRecurse)
+                {
+                    setToken();
+                    IPPOSPurchaseCreate(purchase, false);
+                }
+            }
+            catch (Exception ex)
+            {
+
+            }
+        }
+
+        public static void IPPOSDatabank(Databank.DatabankRespBody resp,bool isRecurse = true)
+        {
+            try
+            {
+                var client = new RestSharp.RestClient(apiUrl + "ippos/databank");
+                client.Timeout = -1;
+                var request = new RestSharp.RestRequest(RestSharp.Method.POST);
+                request.AddHeader("Authorization", string.Format("Bearer {0}", token));
+                request.AddParameter("application/json", JsonConvert.SerializeObject(resp), RestSharp.ParameterType.RequestBody);
+
+
+                RestSharp.IRestResponse response = client.Execute(request);
+                MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
+                if (!result.status && response.StatusCode == HttpStatusCode.Unauthorized && isRecurse)
+                {
+                    setToken();
+                    IPPOSDatabank(resp,false);
+                }
+            }
+            catch (Exception ex)
+            {
+                
+
+            }
+        }
+
+    }
+}
