@@ -10,7 +10,7 @@ namespace Calneria.Local
 {
     public class Api
     {
-        public static string apiUrl = "https://api.kiosk-backend.example/";
+        public static string apiUrl = System.Configuration.ConfigurationManager.AppSettings["apiUrl"] ?? "https://api.kiosk-backend.example/";
 
         public static MyConfig config = null;
         public static string username = null;

@@ -71,7 +71,7 @@ namespace Calneria.Local
 
 
 
-                if ($"{context.Request.Headers["purchaseTDB"]}" != string.Empty && $"{context.Request.Headers["purchaseKhaan"]}" != string.Empty)
+                if ($"{context.Request.Headers["purchaseTDB"]}" != string.Empty)
                 {
                     if ($"{context.Request.Headers["memberToken"]}" != string.Empty)
                     {
@@ -129,7 +129,7 @@ namespace Calneria.Local
                     SendResponse(context.Response, res.toString());
 
                 }
-                if ($"{context.Request.Headers["purchaseKhaan"]}" != string.Empty)
+                else if ($"{context.Request.Headers["purchaseKhaan"]}" != string.Empty)
                 {
                     var result = new MyResult();
                     var response = new Databank.DatabankResp();

@@ -14,7 +14,8 @@ namespace Calneria.Local
                 Databank.Settlement();
                 var res = JsonConvert.DeserializeObject<MyResult>(Api.GetKey());
                 var resConfig = Api.GetConfig(res.Data.ToString());
-                Api.config = JsonConvert.DeserializeObject<MyConfig>(resConfig.Data.ToString());
+                if (resConfig != null && resConfig.status && resConfig.Data != null)
+                    Api.config = JsonConvert.DeserializeObject<MyConfig>(resConfig.Data.ToString());
 
             }
 

@@ -1,0 +1,8 @@
+namespace Calneria.Local
+{
+    public enum PaymentType
+    {
+        CreditCardManual,
+        CreditCardMag
+    }
+}
