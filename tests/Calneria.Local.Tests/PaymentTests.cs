@@ -13,21 +13,22 @@ namespace Calneria.Local.Tests
         const string TdbSale = "5f1c2a9e-0001-4b7e-9c1d-000000000003";
         const string LoginSale = "5f1c2a9e-0001-4b7e-9c1d-000000000004";
 
-        static Newtonsoft.Json.Linq.JObject Khaan(string amount, string memberSaleId, params string[] login)
+        static Newtonsoft.Json.Linq.JObject Purchase(string[] command, string[] login)
         {
-            Send("", "setKey: " + KnownKey);
-            var headers = new List<string> { "purchaseKhaan: 1", "amount: " + amount, "memberSaleId: " + memberSaleId,
-                "saleNo: S-1", "branchId: 1", "paymentType: 2" };
+            var headers = new List<string>(command) { "branchId: 1", "paymentType: 2" };
             headers.AddRange(login.Length > 0 ? login : new[] { "memberToken: " + Token() });
             return Send("", headers.ToArray());
         }
 
+        static Newtonsoft.Json.Linq.JObject Khaan(string amount, string memberSaleId, params string[] login)
+        {
+            Send("", "setKey: " + KnownKey);
+            return Purchase(new[] { "purchaseKhaan: 1", "amount: " + amount, "memberSaleId: " + memberSaleId, "saleNo: S-1" }, login);
+        }
+
         static Newtonsoft.Json.Linq.JObject Tdb(string amount, string memberSaleId, params string[] login)
         {
-            var headers = new List<string> { "purchaseTDB: 1", "amount: " + amount, "memberSaleId: " + memberSaleId,
-                "branchId: 1", "paymentType: 2", "refNo: R-1" };
-            headers.AddRange(login.Length > 0 ? login : new[] { "memberToken: " + Token() });
-            return Send("", headers.ToArray());
+            return Purchase(new[] { "purchaseTDB: 1", "amount: " + amount, "memberSaleId: " + memberSaleId, "refNo: R-1" }, login);
         }
 
         [Fact]
@@ -85,8 +86,7 @@ namespace Calneria.Local.Tests
         public void PurchaseKhaanWithTheTerminalOnAnotherPortAnswersThePingError()
         {
             Send("", "setKey: KIOSK-0002");
-            var answer = Send("", "purchaseKhaan: 1", "amount: 100", "memberSaleId: " + OtherSale, "saleNo: S-1",
-                "branchId: 1", "paymentType: 2", "memberToken: " + Token());
+            var answer = Purchase(new[] { "purchaseKhaan: 1", "amount: 100", "memberSaleId: " + OtherSale, "saleNo: S-1" }, new string[0]);
             Send("", "setKey: " + KnownKey);
             Assert.False((bool)answer["status"]);
             Assert.Contains("COM5", (string)answer["message"]);
