@@ -127,9 +127,9 @@ namespace Calneria.Local
 
                 process.StandardInput.Close();
                 process.Close();
-            }catch(Exception ex)
+            }catch(Exception)
             {
-                string exMess = ex.Message.ToString();
+                throw;
             }
         }
 
@@ -167,9 +167,9 @@ namespace Calneria.Local
                 process.StandardInput.Close();
                 process.Close();
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string exMess = ex.Message.ToString();
+                throw;
             }
         }
 
@@ -193,7 +193,7 @@ namespace Calneria.Local
                 if (!File.Exists(path))
                 {
                     string taskName = "Calneria.Local.exe";
-                    string PowershellCommand = "Expand-Archive " + text2 + "\\updateLocal.zip " + text2 + "\\local";
+                    string PowershellCommand = "Expand-Archive '" + text2 + "\\updateLocal.zip' '" + text2 + "\\local'";
 
                     using (StreamWriter outputFile = new StreamWriter(path))
                     {
@@ -226,7 +226,7 @@ namespace Calneria.Local
                 if (!File.Exists(path))
                 {
                     string taskName = "brirodex.exe";
-                    string PowershellCommand = "Expand-Archive " + text2 + "\\updateApp.zip " + text2 + "\\app";
+                    string PowershellCommand = "Expand-Archive '" + text2 + "\\updateApp.zip' '" + text2 + "\\app'";
 
                     using (StreamWriter outputFile = new StreamWriter(path))
                     {
@@ -252,9 +252,9 @@ namespace Calneria.Local
                 fileInfo = new FileInfo(text2 + "\\updateApp.bat");
                 fileInfo.Attributes &= ~FileAttributes.ReadOnly;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
-                string exMess = ex.Message.ToString();
+                throw;
             }
         }
         public static string GetVersion()

@@ -192,6 +192,8 @@ namespace Calneria.Local
             {
                 DatabankResp newResp = new DatabankResp();
                 newResp.response = new DatabankRespBody();
+                newResp.response.memberSaleId = saleId;
+                newResp.response.status = 2;
                 if (resp == null || resp.response == null)
                 {
                     newResp.response.response_msg = ex.Message;

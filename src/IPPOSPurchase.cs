@@ -39,8 +39,8 @@ namespace Calneria.Local
         public string voidAmt { get; set; }
 
         #region extra properties
-        public bool isSettlementRequired { get { return respCode.Trim() == "SR" || respCode.Trim() == "CB"; } }
-        public bool success { get { return respCode.Trim() == "00"; } }
+        public bool isSettlementRequired { get { return respCode?.Trim() == "SR" || respCode?.Trim() == "CB"; } }
+        public bool success { get { return respCode?.Trim() == "00"; } }
         #endregion
 
         #region helper methods

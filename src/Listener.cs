@@ -26,7 +26,7 @@ namespace Calneria.Local
             this.InitializeComponent();
 
             _runThread = true;
-            new Thread(Init).Start();
+            new Thread(Init) { IsBackground = true }.Start();
         }
 
         void Init()
@@ -92,7 +92,7 @@ namespace Calneria.Local
 
                     
 
-                    if (Api.token == null)
+                    if (!Api.GetAccessToken())
                     {
                         Api.setToken();
                     }
@@ -179,7 +179,7 @@ namespace Calneria.Local
                     if (result.status)
                     {
                         response = (Databank.DatabankResp)result.Data;
-                        paymentType = (response.response != null && response.response.entry_mode.Trim() == "SWIPE Swiped" ) ? (int)PaymentType.CreditCardManual : (int)PaymentType.CreditCardMag;
+                        paymentType = (response.response != null && response.response.entry_mode.Trim() == "SWIPE Swiped" ) ? (int)PaymentType.CreditCardMag : (int)PaymentType.CreditCardManual;
                         result = Api.MemberSalePay(memberSaleId, Double.Parse(response.response.amount), paymentType, true);
                         if (result.status)
                         {

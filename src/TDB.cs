@@ -1,4 +1,3 @@
-using System.Collections.Generic;
 using ECRT1000;
 
 namespace Calneria.Local
@@ -11,7 +10,7 @@ namespace Calneria.Local
 
         public static MyResult Sale(double amount, string memberSaleId, bool isRecurse)
         {
-            IPPOSPurchase purchase = Read(new ECR(devport).Sale(amount, refNo, timeout));
+            IPPOSPurchase purchase = IPPOSPurchase.toDictionary(new ECR(devport).Sale(amount, refNo, timeout));
             purchase.memberSaleId = memberSaleId;
             Api.TdbPurchaseCreate(purchase, Api.token);
 
@@ -25,17 +24,9 @@ namespace Calneria.Local
 
         public static MyResult Settlement()
         {
-            IPPOSPurchase purchase = Read(new ECR(devport).Settlement());
+            IPPOSPurchase purchase = IPPOSPurchase.toDictionary(new ECR(devport).Settlement());
             Api.IPPOSPurchaseCreate(purchase);
             return new MyResult(purchase.success, purchase.getMessage(), purchase);
-        }
-
-        // The terminal's answer as an IPPOSPurchase whose getters (success, isSettlementRequired) can always be read.
-        static IPPOSPurchase Read(Dictionary<ECRField, object> answer)
-        {
-            IPPOSPurchase purchase = IPPOSPurchase.toDictionary(answer);
-            purchase.respCode = purchase.respCode ?? "";
-            return purchase;
         }
     }
 }

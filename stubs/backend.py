@@ -41,7 +41,7 @@ class Handler(BaseHTTPRequestHandler):
             return self.answer(200, result(True, "", config) if config else result(False, "Киоскийн түлхүүр бүртгэлгүй байна."))
         if path == "token" and method == "POST":
             form = {k: v[0] for k, v in parse_qs(body).items()}
-            if DATA["users"].get(form.get("username")) != form.get("password") or form.get("grant_type") != "password":
+            if form.get("username") not in DATA["users"] or DATA["users"][form["username"]] != form.get("password") or form.get("grant_type") != "password":
                 return self.answer(400, {"error": "invalid_grant", "error_description": "Нэвтрэх нэр эсвэл нууц үг буруу байна."})
             token = secrets.token_hex(16)
             TOKENS.add(token)

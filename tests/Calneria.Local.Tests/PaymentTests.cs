@@ -93,11 +93,15 @@ namespace Calneria.Local.Tests
         }
 
         [Fact]
-        public void PurchaseTdbWithUsernameAndPasswordLogsInAfterTheBackends401()
+        public void PurchaseTdbLogsInWithUsernameAndPasswordAndAnswersAWrongLogin()
         {
             var answer = Tdb("4000", LoginSale, "username: kiosk", "password: kiosk123");
             Assert.True((bool)answer["status"]);
             Assert.Equal(3, (int)MemberSale(LoginSale)["data"]["orderStatus"]);
+
+            var wrongLogin = Tdb("4000", OtherSale, "username: kiosk", "password: wrong");
+            Assert.False((bool)wrongLogin["status"]);
+            Assert.StartsWith("400", (string)wrongLogin["message"]);
         }
 
         [Fact]
@@ -129,7 +133,9 @@ namespace Calneria.Local.Tests
             Assert.Equal("1250", purchase.amount);
             Assert.Equal("12.5", purchase.reqAmount);
             Assert.Equal("20261213 101500", purchase.dateTime);
-            Assert.Equal(9999, IPPOSPurchase.toDictionary(new Dictionary<ECRField, object> { { ECRField.Amount, "x" } }).code);
+            var unreadable = IPPOSPurchase.toDictionary(new Dictionary<ECRField, object> { { ECRField.Amount, "x" } });
+            Assert.Equal(9999, unreadable.code);
+            Assert.False(unreadable.success || unreadable.isSettlementRequired);
         }
     }
 }

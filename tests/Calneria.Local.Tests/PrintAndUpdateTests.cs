@@ -47,7 +47,9 @@ namespace Calneria.Local.Tests
         public void CreateBatchesWritesBothBatchFiles()
         {
             Send("", "createBatches: 1");
-            Assert.Contains("start Calneria.Local.exe", File.ReadAllText(Path.Combine(program.Folder, "\\updateLocal.bat")));
+            var updateLocal = File.ReadAllText(Path.Combine(program.Folder, "\\updateLocal.bat"));
+            Assert.Contains("start Calneria.Local.exe", updateLocal);
+            Assert.Contains("Expand-Archive '\\updateLocal.zip' '\\local'", updateLocal);
             Assert.Contains("start brirodex.exe", File.ReadAllText(Path.Combine(program.Folder, "\\updateApp.bat")));
         }
 
