@@ -26,7 +26,7 @@ namespace Calneria.Local
             public string error_description;
             public long expires_in;
         }
-        public static bool GetAccessToken()
+        public static bool HasAccessToken()
         {
             return token != null && token != "";
         }

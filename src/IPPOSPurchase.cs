@@ -44,7 +44,7 @@ namespace Calneria.Local
         #endregion
 
         #region helper methods
-        public static IPPOSPurchase toDictionary(Dictionary<ECRField, object> dic)
+        public static IPPOSPurchase fromDictionary(Dictionary<ECRField, object> dic)
         {
             try
             {

@@ -92,7 +92,7 @@ namespace Calneria.Local
 
                     
 
-                    if (!Api.GetAccessToken())
+                    if (!Api.HasAccessToken())
                     {
                         Api.setToken();
                     }
@@ -157,7 +157,7 @@ namespace Calneria.Local
                         Api.setToken();
                     }
 
-                    if (!Api.GetAccessToken()) Api.setToken();
+                    if (!Api.HasAccessToken()) Api.setToken();
 
                     var devport = Api.config.devport;
                     var memberSaleId = context.Request.Headers["memberSaleId"].ToString();

@@ -10,7 +10,7 @@ namespace Calneria.Local
 
         public static MyResult Sale(double amount, string memberSaleId, bool isRecurse)
         {
-            IPPOSPurchase purchase = IPPOSPurchase.toDictionary(new ECR(devport).Sale(amount, refNo, timeout));
+            IPPOSPurchase purchase = IPPOSPurchase.fromDictionary(new ECR(devport).Sale(amount, refNo, timeout));
             purchase.memberSaleId = memberSaleId;
             Api.TdbPurchaseCreate(purchase, Api.token);
 
@@ -24,7 +24,7 @@ namespace Calneria.Local
 
         public static MyResult Settlement()
         {
-            IPPOSPurchase purchase = IPPOSPurchase.toDictionary(new ECR(devport).Settlement());
+            IPPOSPurchase purchase = IPPOSPurchase.fromDictionary(new ECR(devport).Settlement());
             Api.IPPOSPurchaseCreate(purchase);
             return new MyResult(purchase.success, purchase.getMessage(), purchase);
         }

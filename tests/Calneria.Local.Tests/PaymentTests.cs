@@ -121,9 +121,9 @@ namespace Calneria.Local.Tests
         }
 
         [Fact]
-        public void ToDictionaryReadsTheTerminalsFields()
+        public void FromDictionaryReadsTheTerminalsFields()
         {
-            var purchase = IPPOSPurchase.toDictionary(new Dictionary<ECRField, object>
+            var purchase = IPPOSPurchase.fromDictionary(new Dictionary<ECRField, object>
             {
                 { ECRField.ResponseCode, "CB" }, { ECRField.Amount, "12.5" },
                 { ECRField.TransactionDate, "20261213" }, { ECRField.TransactionTime, "101500" }
@@ -133,7 +133,7 @@ namespace Calneria.Local.Tests
             Assert.Equal("1250", purchase.amount);
             Assert.Equal("12.5", purchase.reqAmount);
             Assert.Equal("20261213 101500", purchase.dateTime);
-            var unreadable = IPPOSPurchase.toDictionary(new Dictionary<ECRField, object> { { ECRField.Amount, "x" } });
+            var unreadable = IPPOSPurchase.fromDictionary(new Dictionary<ECRField, object> { { ECRField.Amount, "x" } });
             Assert.Equal(9999, unreadable.code);
             Assert.False(unreadable.success || unreadable.isSettlementRequired);
         }
