@@ -35,20 +35,20 @@ namespace Calneria.Local
             try
             {
                 string currentDirectory = Directory.GetCurrentDirectory();
-                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
-                string text2 = "";
-                if (CurrentDirectory.Length != 0)
+                string[] folders = currentDirectory.Split(new char[] { '\\' });
+                string parentDirectory = "";
+                if (folders.Length != 0)
                 {
-                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    for (int i = 0; i < folders.Length - 1; i++)
                     {
-                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                        parentDirectory = ((parentDirectory == "") ? folders[i] : (parentDirectory + "\\" + folders[i]));
                     }
                 }
-                string path = text2 + "\\key.txt";
+                string path = parentDirectory + "\\key.txt";
                 using (FileStream fs = File.Create(path))
                 {
-                    Byte[] title = new UTF8Encoding(true).GetBytes(key);
-                    fs.Write(title, 0, title.Length);
+                    Byte[] bytes = new UTF8Encoding(true).GetBytes(key);
+                    fs.Write(bytes, 0, bytes.Length);
                 }
                 return MyResult.success(true, "", key);
             }
@@ -62,17 +62,17 @@ namespace Calneria.Local
             try
             {
                 string currentDirectory = Directory.GetCurrentDirectory();
-                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
-                string text2 = "";
+                string[] folders = currentDirectory.Split(new char[] { '\\' });
+                string parentDirectory = "";
 
-                if (CurrentDirectory.Length != 0)
+                if (folders.Length != 0)
                 {
-                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    for (int i = 0; i < folders.Length - 1; i++)
                     {
-                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                        parentDirectory = ((parentDirectory == "") ? folders[i] : (parentDirectory + "\\" + folders[i]));
                     }
                 }
-                string fileName = text2 + "\\key.txt";
+                string fileName = parentDirectory + "\\key.txt";
                 string key = "";
                 if (!File.Exists(fileName))
                 {
@@ -178,22 +178,22 @@ namespace Calneria.Local
             try
             {
                 string currentDirectory = Directory.GetCurrentDirectory();
-                string[] CurrentDirectory = currentDirectory.Split(new char[] { '\\' });
-                string text2 = "";
+                string[] folders = currentDirectory.Split(new char[] { '\\' });
+                string parentDirectory = "";
 
-                if (CurrentDirectory.Length != 0)
+                if (folders.Length != 0)
                 {
-                    for (int i = 0; i < CurrentDirectory.Length - 1; i++)
+                    for (int i = 0; i < folders.Length - 1; i++)
                     {
-                        text2 = ((text2 == "") ? CurrentDirectory[i] : (text2 + "\\" + CurrentDirectory[i]));
+                        parentDirectory = ((parentDirectory == "") ? folders[i] : (parentDirectory + "\\" + folders[i]));
                     }
                 }
-                string path = text2 + "\\updateLocal.bat";
+                string path = parentDirectory + "\\updateLocal.bat";
 
                 if (!File.Exists(path))
                 {
                     string taskName = "Calneria.Local.exe";
-                    string PowershellCommand = "Expand-Archive '" + text2 + "\\updateLocal.zip' '" + text2 + "\\local'";
+                    string powershellCommand = "Expand-Archive '" + parentDirectory + "\\updateLocal.zip' '" + parentDirectory + "\\local'";
 
                     using (StreamWriter outputFile = new StreamWriter(path))
                     {
@@ -205,7 +205,7 @@ namespace Calneria.Local
                         outputFile.WriteLine("curl.exe --output updateLocal.zip --url https://api.kiosk-backend.example/update/updateLocal.zip");
                         outputFile.WriteLine("\n");
 
-                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + PowershellCommand);
+                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + powershellCommand);
                         outputFile.WriteLine("\n");
 
                         outputFile.WriteLine("del /f updateLocal.zip");
@@ -216,17 +216,17 @@ namespace Calneria.Local
                     }
                 }
 
-                FileInfo fileInfo = new FileInfo(text2 + "\\updateLocal.bat");
+                FileInfo fileInfo = new FileInfo(parentDirectory + "\\updateLocal.bat");
                 fileInfo.Attributes &= ~FileAttributes.ReadOnly;
 
 
 
 
-                path = text2 + "\\updateApp.bat";
+                path = parentDirectory + "\\updateApp.bat";
                 if (!File.Exists(path))
                 {
                     string taskName = "brirodex.exe";
-                    string PowershellCommand = "Expand-Archive '" + text2 + "\\updateApp.zip' '" + text2 + "\\app'";
+                    string powershellCommand = "Expand-Archive '" + parentDirectory + "\\updateApp.zip' '" + parentDirectory + "\\app'";
 
                     using (StreamWriter outputFile = new StreamWriter(path))
                     {
@@ -238,7 +238,7 @@ namespace Calneria.Local
                         outputFile.WriteLine("curl.exe --output updateApp.zip --url https://api.kiosk-backend.example/update/updateApp.zip");
                         outputFile.WriteLine("\n");
 
-                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + PowershellCommand);
+                        outputFile.WriteLine("powershell.exe -NoP -NonI -Command " + powershellCommand);
                         outputFile.WriteLine("\n");
 
                         outputFile.WriteLine("del /f updateApp.zip");
@@ -249,7 +249,7 @@ namespace Calneria.Local
                     }
                 }
 
-                fileInfo = new FileInfo(text2 + "\\updateApp.bat");
+                fileInfo = new FileInfo(parentDirectory + "\\updateApp.bat");
                 fileInfo.Attributes &= ~FileAttributes.ReadOnly;
             }
             catch (Exception)
@@ -272,20 +272,20 @@ namespace Calneria.Local
             MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
             return result;
         }
-        public static MyResult MemberSalePay(string membersaleId, double price, int paymentType,bool isRecurse = true)
+        public static MyResult MemberSalePay(string memberSaleId, double price, int paymentType,bool isRecurse = true)
         {
             try
             {
-                SalePayBody bodyResp = new SalePayBody();
-                bodyResp.memberSaleId = membersaleId;
-                bodyResp.paymentType = paymentType;
-                bodyResp.price = price;
+                SalePayBody body = new SalePayBody();
+                body.memberSaleId = memberSaleId;
+                body.paymentType = paymentType;
+                body.price = price;
 
                 var client = new RestSharp.RestClient(apiUrl + "member/sale/pay");
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.POST);
                 request.AddHeader("Authorization", string.Format("Bearer {0}", token));
-                request.AddParameter("application/json", JsonConvert.SerializeObject(bodyResp), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", JsonConvert.SerializeObject(body), RestSharp.ParameterType.RequestBody);
 
 
                 RestSharp.IRestResponse response = client.Execute(request);
@@ -294,7 +294,7 @@ namespace Calneria.Local
                 if (!result.status && response.StatusCode == HttpStatusCode.Unauthorized && isRecurse)
                 {
                     setToken();
-                    result = MemberSalePay(membersaleId, price, paymentType, false);
+                    result = MemberSalePay(memberSaleId, price, paymentType, false);
                 }
                 return result;
             }
@@ -304,17 +304,17 @@ namespace Calneria.Local
             }
         }
 
-        public static MyResult GetMemberSale(string membersaleId)
+        public static MyResult GetMemberSale(string memberSaleId)
         {
             try
             {
-                SalePayBody bodyResp = new SalePayBody();
-                bodyResp.memberSaleId = membersaleId;
+                SalePayBody body = new SalePayBody();
+                body.memberSaleId = memberSaleId;
                 var client = new RestSharp.RestClient(apiUrl + "member/sale/get");
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);
                 request.AddHeader("Authorization", string.Format("Bearer {0}", token));
-                request.AddParameter("id", membersaleId);
+                request.AddParameter("id", memberSaleId);
 
                 RestSharp.IRestResponse response = client.Execute(request);
                 MyResult result = JsonConvert.DeserializeObject<MyResult>(response.Content);
@@ -332,9 +332,7 @@ namespace Calneria.Local
             {
                 if(isRecurse && purchase.amount != "" && purchase.amount != null)
                 {
-                    double tasrangui = double.Parse(purchase.amount);
-                    tasrangui = tasrangui / 100;
-                    purchase.amount = tasrangui.ToString();
+                    purchase.amount = (double.Parse(purchase.amount) / 100).ToString();
                 }
                 var client = new RestSharp.RestClient(apiUrl + "tdb/purchase");
                 client.Timeout = -1;
@@ -371,14 +369,14 @@ namespace Calneria.Local
 
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
-                ApiTokenResponse temp = JsonConvert.DeserializeObject<ApiTokenResponse>(response.Content);
-                if (temp.error == null)
+                ApiTokenResponse tokenResponse = JsonConvert.DeserializeObject<ApiTokenResponse>(response.Content);
+                if (tokenResponse.error == null)
                 {
-                    token = temp.access_token;
+                    token = tokenResponse.access_token;
                 }
                 else
                 {
-                    throw new Exception(temp.error_description);
+                    throw new Exception(tokenResponse.error_description);
                 }
             }
             else

@@ -92,12 +92,12 @@ namespace Calneria.Local
         {
             try
             {
-                Check temp = new Check();
-                temp.port_num = port;
+                Check check = new Check();
+                check.port_num = port;
                 var client = new RestSharp.RestClient(host + "ping");
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.POST);
-                request.AddParameter("application/json", JsonConvert.SerializeObject(temp), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", JsonConvert.SerializeObject(check), RestSharp.ParameterType.RequestBody);
 
                 RestSharp.IRestResponse response = client.Execute(request);
                 DatabankResp resp = JsonConvert.DeserializeObject<DatabankResp>(response.Content);
@@ -126,16 +126,16 @@ namespace Calneria.Local
         {
             try
             {
-                DatabankSaleBody bodyResp = new DatabankSaleBody();
-                bodyResp.service_name = "doSettlement";
+                DatabankSaleBody body = new DatabankSaleBody();
+                body.service_name = "doSettlement";
                 ServiceParams param = new ServiceParams();
                 param.db_ref_no = "123123";
-                bodyResp.service_params = param;
+                body.service_params = param;
 
                 var client = new RestSharp.RestClient(host);
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.POST);
-                request.AddParameter("application/json", JsonConvert.SerializeObject(bodyResp), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", JsonConvert.SerializeObject(body), RestSharp.ParameterType.RequestBody);
 
                 RestSharp.IRestResponse response = client.Execute(request);
                 DatabankResp resp = JsonConvert.DeserializeObject<DatabankResp>(response.Content);
@@ -161,17 +161,17 @@ namespace Calneria.Local
             DatabankResp resp = new DatabankResp();
             try
             {
-                DatabankSaleBody bodyResp = new DatabankSaleBody();
-                bodyResp.service_name = "doSaleTransaction";
+                DatabankSaleBody body = new DatabankSaleBody();
+                body.service_name = "doSaleTransaction";
                 ServiceParams param = new ServiceParams();
                 param.db_ref_no = saleNo;
                 param.amount = amount;
-                bodyResp.service_params = param;
+                body.service_params = param;
 
                 var client = new RestSharp.RestClient(host);
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.POST);
-                request.AddParameter("application/json", JsonConvert.SerializeObject(bodyResp), RestSharp.ParameterType.RequestBody);
+                request.AddParameter("application/json", JsonConvert.SerializeObject(body), RestSharp.ParameterType.RequestBody);
 
                 RestSharp.IRestResponse response = client.Execute(request);
                 resp = JsonConvert.DeserializeObject<DatabankResp>(response.Content);

@@ -48,84 +48,84 @@ namespace Calneria.Local
         {
             try
             {
-                IPPOSPurchase temp = new IPPOSPurchase();
+                IPPOSPurchase purchase = new IPPOSPurchase();
                 if (dic.ContainsKey(ECRField.ResponseCode))
                 {
-                    temp.respCode = dic[ECRField.ResponseCode].ToString();
+                    purchase.respCode = dic[ECRField.ResponseCode].ToString();
                     try
                     {
-                        temp.code = int.Parse(temp.respCode);
+                        purchase.code = int.Parse(purchase.respCode);
                     }
                     catch (Exception e)
                     {
-                        temp.code = 9999; // Unknown
+                        purchase.code = 9999; // Unknown
                     }
                 }
                 if (dic.ContainsKey(ECRField.PAN))
                 {
-                    temp.pan = dic[ECRField.PAN].ToString();
+                    purchase.pan = dic[ECRField.PAN].ToString();
                 }
                 if (dic.ContainsKey(ECRField.CardholderName))
                 {
-                    temp.cardHolder = dic[ECRField.CardholderName].ToString();
+                    purchase.cardHolder = dic[ECRField.CardholderName].ToString();
                 }
                 if (dic.ContainsKey(ECRField.TraceNo))
                 {
-                    temp.trace = dic[ECRField.TraceNo].ToString();
+                    purchase.trace = dic[ECRField.TraceNo].ToString();
                 }
                 if (dic.ContainsKey(ECRField.TransactionDate) && dic.ContainsKey(ECRField.TransactionTime))
                 {
-                    temp.dateTime = dic[ECRField.TransactionDate].ToString() + " " + dic[ECRField.TransactionTime].ToString();
+                    purchase.dateTime = dic[ECRField.TransactionDate].ToString() + " " + dic[ECRField.TransactionTime].ToString();
                 }
                 if (dic.ContainsKey(ECRField.Amount))
                 {
-                    temp.amountDouble = double.Parse(dic[ECRField.Amount].ToString());
+                    purchase.amountDouble = double.Parse(dic[ECRField.Amount].ToString());
                 }
-                temp.amount = (temp.amountDouble * 100).ToString();
+                purchase.amount = (purchase.amountDouble * 100).ToString();
                 if (dic.ContainsKey(ECRField.CurrencyCode))
                 {
-                    temp.currency = dic[ECRField.CurrencyCode].ToString();
+                    purchase.currency = dic[ECRField.CurrencyCode].ToString();
                 }
                 if (dic.ContainsKey(ECRField.ApprovalCode))
                 {
-                    temp.approvalCode = dic[ECRField.ApprovalCode].ToString();
+                    purchase.approvalCode = dic[ECRField.ApprovalCode].ToString();
                 }
                 if (dic.ContainsKey(ECRField.TerminalID))
                 {
-                    temp.terminalID = dic[ECRField.TerminalID].ToString();
+                    purchase.terminalID = dic[ECRField.TerminalID].ToString();
                 }
                 if (dic.ContainsKey(ECRField.MerchantID))
                 {
-                    temp.merchantID = dic[ECRField.MerchantID].ToString();
+                    purchase.merchantID = dic[ECRField.MerchantID].ToString();
                 }
                 if (dic.ContainsKey(ECRField.RRN))
                 {
-                    temp.rrn = dic[ECRField.RRN].ToString();
+                    purchase.rrn = dic[ECRField.RRN].ToString();
                 }
                 if (dic.ContainsKey(ECRField.ExpirationDate))
                 {
-                    temp.expireDate = dic[ECRField.ExpirationDate].ToString();
+                    purchase.expireDate = dic[ECRField.ExpirationDate].ToString();
                 }
                 if (dic.ContainsKey(ECRField.BatchNo))
                 {
-                    temp.batchNo = dic[ECRField.BatchNo].ToString();
+                    purchase.batchNo = dic[ECRField.BatchNo].ToString();
                 }
               
                 if (dic.ContainsKey(ECRField.CardType))
                 {
-                    temp.cardType = dic[ECRField.CardType].ToString();
+                    purchase.cardType = dic[ECRField.CardType].ToString();
                 }
                 if (dic.ContainsKey(ECRField.Amount))
                 {
-                    temp.reqAmount = dic[ECRField.Amount].ToString();
+                    purchase.reqAmount = dic[ECRField.Amount].ToString();
                 }
                 if (dic.ContainsKey(ECRField.TransactionCount))
                 {
-                    temp.count = dic[ECRField.TransactionCount].ToString();
+                    purchase.count = dic[ECRField.TransactionCount].ToString();
                 }
 
 
-                return temp;
+                return purchase;
             }
             catch (Exception ex)
             {
