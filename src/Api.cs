@@ -101,8 +101,8 @@ namespace Calneria.Local
                 string batName = "updateLocal.bat";
                 if (!File.Exists(batName)) CreateBatches();
 
-                Process process = new System.Diagnostics.Process();
-                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+                Process process = new Process();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
 
                 string workingDirectory = Directory.GetCurrentDirectory();
 
@@ -116,7 +116,7 @@ namespace Calneria.Local
                 process.StartInfo = startInfo;
                 process.Start();
 
-                using (System.IO.StreamWriter streamWriter = process.StandardInput)
+                using (StreamWriter streamWriter = process.StandardInput)
                 {
                     if (streamWriter.BaseStream.CanWrite)
                     {
@@ -140,8 +140,8 @@ namespace Calneria.Local
                 string batName = "updateApp.bat";
                 if (!File.Exists(batName)) CreateBatches();
 
-                Process process = new System.Diagnostics.Process();
-                System.Diagnostics.ProcessStartInfo startInfo = new System.Diagnostics.ProcessStartInfo();
+                Process process = new Process();
+                ProcessStartInfo startInfo = new ProcessStartInfo();
 
                 string workingDirectory = Directory.GetCurrentDirectory();
 
@@ -155,7 +155,7 @@ namespace Calneria.Local
                 process.StartInfo = startInfo;
                 process.Start();
 
-                using (System.IO.StreamWriter streamWriter = process.StandardInput)
+                using (StreamWriter streamWriter = process.StandardInput)
                 {
                     if (streamWriter.BaseStream.CanWrite)
                     {
@@ -259,7 +259,7 @@ namespace Calneria.Local
         }
         public static string GetVersion()
         {
-            return MyResult.success(true, "", Calneria.Local.Utils.version);
+            return MyResult.success(true, "", Utils.version);
         }
         public static MyResult GetConfig(string id)
         {
@@ -308,8 +308,6 @@ namespace Calneria.Local
         {
             try
             {
-                SalePayBody body = new SalePayBody();
-                body.memberSaleId = memberSaleId;
                 var client = new RestSharp.RestClient(apiUrl + "member/sale/get");
                 client.Timeout = -1;
                 var request = new RestSharp.RestRequest(RestSharp.Method.GET);
@@ -349,7 +347,7 @@ namespace Calneria.Local
                     TdbPurchaseCreate(purchase, token,false);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -367,7 +365,7 @@ namespace Calneria.Local
 
             RestSharp.IRestResponse<ApiTokenResponse> response = client.Execute<ApiTokenResponse>(request);
 
-            if (response.StatusCode == System.Net.HttpStatusCode.OK)
+            if (response.StatusCode == HttpStatusCode.OK)
             {
                 ApiTokenResponse tokenResponse = JsonConvert.DeserializeObject<ApiTokenResponse>(response.Content);
                 if (tokenResponse.error == null)
@@ -403,7 +401,7 @@ namespace Calneria.Local
                     IPPOSPurchaseCreate(purchase, false);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
 
             }
@@ -428,7 +426,7 @@ namespace Calneria.Local
                     IPPOSDatabank(resp,false);
                 }
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 
 

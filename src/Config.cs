@@ -1,10 +1,5 @@
-using RestSharp;
-
 namespace Calneria.Local
 {
-    /// <summary>
-    /// Static fields are shared process-wide; values persist until reassigned.
-    /// </summary>
     public class Config
     {
         public static string devport;

@@ -56,7 +56,7 @@ namespace Calneria.Local
                     {
                         purchase.code = int.Parse(purchase.respCode);
                     }
-                    catch (Exception e)
+                    catch (Exception)
                     {
                         purchase.code = 9999; // Unknown
                     }

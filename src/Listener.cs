@@ -101,13 +101,13 @@ namespace Calneria.Local
 
                     if ($"{context.Request.Headers["refNo"]}" != string.Empty)
                     {
-                        TDB.refNo = context.Request.Headers["refNo"].ToString();
+                        TDB.refNo = context.Request.Headers["refNo"];
                     }
                     else
                         TDB.refNo = null;
 
                     if ($"{context.Request.Headers["timeout"]}" != string.Empty)
-                        TDB.timeout = Int32.Parse(context.Request.Headers["timeout"].ToString());
+                        TDB.timeout = Int32.Parse(context.Request.Headers["timeout"]);
 
                     string memberSaleId = context.Request.Headers["memberSaleId"].ToString();
                     string branchId = context.Request.Headers["branchId"].ToString();
@@ -183,13 +183,13 @@ namespace Calneria.Local
                         result = Api.MemberSalePay(memberSaleId, Double.Parse(response.response.amount), paymentType, true);
                         if (result.status)
                         {
-                            SendResponse(context.Response, MyResult.success(true, "Амжилттай", null).ToString());
+                            SendResponse(context.Response, MyResult.success(true, "Амжилттай", null));
                         }
                         else
-                            SendResponse(context.Response, MyResult.error(false, result.message).ToString());
+                            SendResponse(context.Response, MyResult.error(false, result.message));
                     }
                     else
-                        SendResponse(context.Response, MyResult.success(false, result.message, result).ToString());
+                        SendResponse(context.Response, MyResult.success(false, result.message, result));
 
 
                 }

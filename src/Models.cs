@@ -62,7 +62,7 @@ namespace Calneria.Local {
                     || orderStatus == 5
                     || orderStatus == 6
                     || orderStatus == 8
-                    || orderStatus == 9) ? true : false; 
+                    || orderStatus == 9); 
             }
         }
 
@@ -90,7 +90,7 @@ namespace Calneria.Local {
             s.TotalPrice = 10;
             s.TotalTax = 11;
             s.TotalTaxPrice = 12;
-            s.BankTransaction = new Local.BankTransaction
+            s.BankTransaction = new BankTransaction
             {
                 Amount = 12,
                 Auth_code = "15454",
@@ -144,7 +144,7 @@ namespace Calneria.Local {
         public bool isPrint;
         public string printerName;
 
-        public bool isEmpty() { return Api.config != null && Api.config.devport != "" && Api.config.devport != null && Api.config.port != "" && Api.config.port != null ? false : true; }
+        public bool isEmpty() { return !(Api.config != null && Api.config.devport != "" && Api.config.devport != null && Api.config.port != "" && Api.config.port != null); }
 
     }
     public class SalePosAPIItem

@@ -1,5 +1,3 @@
-using System.Xml.Serialization;
-using Calneria.Local;
 using Newtonsoft.Json;
 using System.Windows.Forms;
 
